@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace AssinaturaDeEmailNET4
+{
+    /// <summary>
+    /// Interação lógica para PopUpAtualizacao.xaml
+    /// </summary>
+    public partial class PopUpAtualizacao : Window
+    {
+        public PopUpAtualizacao()
+        {
+            InitializeComponent();
+            // The label text from the XAML is kept as a prefix, so the version is appended after
+            // it; this must run after InitializeComponent creates the labels.
+            lblVersaoAtualPopUp.Content = lblVersaoAtualPopUp.Content.ToString()+ "0.0.44";
+            lblAtualizandoParaPopUp.Content = lblAtualizandoParaPopUp.Content.ToString() + Atualizador.getVersao();
+        }
+    }
+}
