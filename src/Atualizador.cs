@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -11,7 +12,8 @@ namespace AssinaturaDeEmailNET4
     public class Atualizador
     {
         public const string VERSAO_ATUAL = "0.0.44";
-        private const string URL_JSON = "https://raw.githubusercontent.com/seldeZo/Releases/main/version.json";
+        private static readonly string URL_RELEASES = ConfigurationManager.AppSettings["UrlReleases"];
+        private static readonly string URL_JSON = URL_RELEASES + "version.json";
 
         
         public class DadosVersao
@@ -29,7 +31,7 @@ namespace AssinaturaDeEmailNET4
                     var dados = JsonSerializer.Deserialize<DadosVersao>(json);
 
                     string novaVersao = dados.version;
-                    string NOVA_URL_EXE = "https://raw.githubusercontent.com/seldeZo/Releases/main/" +
+                    string NOVA_URL_EXE = URL_RELEASES +
                         $"Assinatura%20de%20Email%20IXRENIX%20v.{novaVersao}.exe";
 
                     // 🔹 Atualiza somente se a versão remota for diferente da atual
@@ -114,7 +116,7 @@ namespace AssinaturaDeEmailNET4
 
         public static string getVersao()
         {
-            string versao = "";
+            string versao = VERSAO_ATUAL;
             try
             {
                 using (WebClient client = new WebClient())

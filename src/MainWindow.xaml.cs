@@ -15,7 +15,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Effects;
-using static AssinaturaDeEmailNET4.Model.ModelGitHubRelease;
 using DG = System.Drawing.Graphics;
 using AssinaturaDeEmailNET4.Model;
 
