@@ -515,7 +515,7 @@ namespace AssinaturaDeEmailNET4
             {
                 // Clona o brush se estiver "selado"
                 fundoBrushBorder = fundoBrushBorder.Clone();
-                fundoVisualizar.Background = fundoBrushBorder;
+                fundoBordeVisualizar.Background = fundoBrushBorder;
             }
 
             if (fundoBrushPainelVisualizar == null || fundoBrushPainelVisualizar.IsFrozen)
@@ -808,7 +808,8 @@ namespace AssinaturaDeEmailNET4
             string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
             string timestamp = DateTime.Now.ToString("HHmmss_ddMMyyyy");
-            string nomeArquivo = txtNome.Text + ".png";
+            string nome = RemoverCaracteresInvalidos(txtNome.Text);
+            string nomeArquivo = nome + ".png";
             string caminho = System.IO.Path.Combine(desktopPath, nomeArquivo);
 
             // On a name clash, try "Name (1).png", then "Name (2).png", and so on until a free
@@ -816,13 +817,10 @@ namespace AssinaturaDeEmailNET4
             int count = 1;
             while (System.IO.File.Exists(caminho))
             {
-                caminho = System.IO.Path.Combine(desktopPath, txtNome.Text + $" ({count}).png");
-                nomeArquivo = txtNome.Text + $" ({count}).png";
+                caminho = System.IO.Path.Combine(desktopPath, nome + $" ({count}).png");
+                nomeArquivo = nome + $" ({count}).png";
                 count++;
             }
-
-            // The cleaned name is used only for the labels in the save panel.
-            nomeArquivo = RemoverCaracteresInvalidos(nomeArquivo);
 
             System.Drawing.Bitmap bitmapRascunho = GerarImagem();
             // The same BitmapSource is shown in the preview and in the save-panel thumbnail.
@@ -883,6 +881,10 @@ namespace AssinaturaDeEmailNET4
             {
                 lbl2NomeAssinaturaSalvar.Content = linha2;
                 lbl2NomeAssinaturaSalvar.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                lbl2NomeAssinaturaSalvar.Visibility = Visibility.Hidden;
             }
 
             painelSalvar.Visibility = Visibility.Visible;
