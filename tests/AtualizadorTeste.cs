@@ -1,6 +1,6 @@
+using System.Configuration;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace AssinaturaDeEmailNET4.Tests
@@ -10,15 +10,13 @@ namespace AssinaturaDeEmailNET4.Tests
         // Responde uma vez a version.json na pasta de releases do App.config deste projeto.
         private static bool VerificarComServidor(HttpListener servidor, string versao)
         {
-            Task resposta = servidor.GetContextAsync().ContinueWith(t =>
+            servidor.GetContextAsync().ContinueWith(t =>
             {
                 byte[] json = Encoding.UTF8.GetBytes("{\"version\":\"" + versao + "\"}");
                 t.Result.Response.OutputStream.Write(json, 0, json.Length);
                 t.Result.Response.Close();
             });
-            bool atualizar = Atualizador.isUpdate(Atualizador.getVersao());
-            resposta.Wait();
-            return atualizar;
+            return Atualizador.isUpdate(Atualizador.getVersao());
         }
 
         [Fact]
@@ -26,7 +24,7 @@ namespace AssinaturaDeEmailNET4.Tests
         {
             using (HttpListener servidor = new HttpListener())
             {
-                servidor.Prefixes.Add("http://127.0.0.1:18044/");
+                servidor.Prefixes.Add(ConfigurationManager.AppSettings["UrlReleases"]);
                 servidor.Start();
 
                 Assert.False(VerificarComServidor(servidor, Atualizador.VERSAO_ATUAL));
