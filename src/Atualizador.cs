@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Text.Json;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Threading;
 
 namespace AssinaturaDeEmailNET4
@@ -23,6 +24,7 @@ namespace AssinaturaDeEmailNET4
 
         public static async void Atualizar()
         {
+            PopUpAtualizacao updateWindow = null;
             try
             {
                 using (WebClient client = new WebClient())
@@ -40,7 +42,7 @@ namespace AssinaturaDeEmailNET4
                         string novoCaminho = Path.Combine(Path.GetTempPath(), "Assinatura de Email IXRENIX.exe");
 
                         // 🔸 Cria janela para exibir progresso manual
-                        PopUpAtualizacao updateWindow = new PopUpAtualizacao();
+                        updateWindow = new PopUpAtualizacao();
                         updateWindow.Show();
                         updateWindow.Dispatcher.Invoke(() => { }, DispatcherPriority.Render);
 
@@ -70,7 +72,7 @@ namespace AssinaturaDeEmailNET4
                             $"del /f /q \"{exeAtual}\"\r\n" +                       // apaga o exe atual
                             $"move /y \"{novoCaminho}\" \"{destinoFinal}\"\r\n" +   // move a nova versão
                             $"start \"\" \"{destinoFinal}\"\r\n" +                  // abre a nova versão
-                            "pause";
+                            "exit";
                         }
                         else
                         {
@@ -80,7 +82,7 @@ namespace AssinaturaDeEmailNET4
                                 $"taskkill /f /im \"{exeAtualName}\" >nul 2>&1\r\n" +   // mata com o nome real
                                 $"move /y \"{novoCaminho}\" \"{destinoFinal}\"\r\n" +   // move a nova versão
                                 $"start \"\" \"{destinoFinal}\"\r\n" +                  // abre a nova versão
-                                "pause";
+                                "exit";
                         }
 
 
@@ -104,6 +106,9 @@ namespace AssinaturaDeEmailNET4
             }
             catch (Exception ex)
             {
+                // Sem atualização, o programa segue na versão atual: volta a janela principal.
+                Application.Current.MainWindow.Visibility = Visibility.Visible;
+                updateWindow?.Close();
             }
         }
 

@@ -124,7 +124,8 @@ namespace AssinaturaDeEmailNET4
             if (fontStreamMedium != null)
             {
                 // The whole font resource is copied into unmanaged memory because AddMemoryFont
-                // takes a pointer and a length.
+                // takes a pointer and a length. The collection keeps reading that memory while it is
+                // in use, so it is never freed.
                 byte[] fontData = new byte[fontStreamMedium.Length];
                 fontStreamMedium.Read(fontData, 0, (int)fontStreamMedium.Length);
 
@@ -132,8 +133,6 @@ namespace AssinaturaDeEmailNET4
                 Marshal.Copy(fontData, 0, fontPtr, fontData.Length);
 
                 fonteCustomizada.AddMemoryFont(fontPtr, fontData.Length);
-
-                Marshal.FreeCoTaskMem(fontPtr);
             }
 
             if (fontStreamMediumItalic != null)
@@ -145,8 +144,6 @@ namespace AssinaturaDeEmailNET4
                 Marshal.Copy(fontData, 0, fontPtr, fontData.Length);
 
                 fonteCustomizada.AddMemoryFont(fontPtr, fontData.Length);
-
-                Marshal.FreeCoTaskMem(fontPtr);
             }
 
             return fonteCustomizada;
@@ -398,11 +395,11 @@ namespace AssinaturaDeEmailNET4
                 divisor = "";
 
             pos_nome = new System.Drawing.Point(245, altura_base);
-            pos_cargo = new System.Drawing.Point(248, pos_nome.Y + 30);
+            pos_cargo = new System.Drawing.Point(248, pos_nome.Y + (int)nomeFont.GetHeight(g) + 20);
 
             // Worked example with every field filled and a one-line address: altura_base is 17 + 8
-            // = 25, so name is at y=25 and title at 55. Phone is at 5 + 55 + 19 = 79, mobile at
-            // 98, e-mail at 117, and the address lines at 136 and 155.
+            // = 25, so name is at y=25 and, under a 10-pixel name line, title at 55. Phone is at
+            // 5 + 55 + 19 = 79, mobile at 98, e-mail at 117, and the address lines at 136 and 155.
             System.Drawing.Point pos_contato = new System.Drawing.Point(267, espaco_nome_cargo + pos_cargo.Y + espaco_contato);
             System.Drawing.Point pos_celular = new System.Drawing.Point(267, pos_contato.Y + espaco_celular);
             System.Drawing.Point pos_email = new System.Drawing.Point(267, pos_celular.Y + espaco_email);
@@ -449,23 +446,28 @@ namespace AssinaturaDeEmailNET4
             {
                 System.Drawing.Image imgIconContato = System.Drawing.Image.FromStream(GerarStream(espelho.iconContato, true));
                 g.DrawImage(imgIconContato, new System.Drawing.Rectangle(pos_icon_contato.X, pos_icon_contato.Y, 13, 13));
+                imgIconContato.Dispose();
             }
             if (celular_isEmpty)
             {
                 System.Drawing.Image imgIconCelular = System.Drawing.Image.FromStream(GerarStream(espelho.iconCelular, true));
                 g.DrawImage(imgIconCelular, new System.Drawing.Rectangle(pos_icon_celular.X, pos_icon_celular.Y, 13, 13));
+                imgIconCelular.Dispose();
             }
             if (email_isEmpty)
             {
                 System.Drawing.Image imgIconEmail = System.Drawing.Image.FromStream(GerarStream(espelho.iconEmail, true));
                 g.DrawImage(imgIconEmail, new System.Drawing.Rectangle(pos_icon_email.X, pos_icon_email.Y, 13, 13));
+                imgIconEmail.Dispose();
             }
             if (endereco_isEmpty)
             {
                 System.Drawing.Image imgIconEndereco = System.Drawing.Image.FromStream(GerarStream(espelho.iconEndereco, true));
                 g.DrawImage(imgIconEndereco, new System.Drawing.Rectangle(pos_icon_endereco.X, pos_icon_endereco.Y, 13, 13));
+                imgIconEndereco.Dispose();
             }
 
+            g.Dispose();
             return imagem;
         }
         #endregion
@@ -559,7 +561,9 @@ namespace AssinaturaDeEmailNET4
         }
         public void AtualizarRascunho(bool isEmpresa)
         {
-            System.Windows.Media.Imaging.BitmapSource bitmapImage = GerarSourceDeBitmap(GerarImagem());
+            System.Drawing.Bitmap imagem = GerarImagem();
+            System.Windows.Media.Imaging.BitmapSource bitmapImage = GerarSourceDeBitmap(imagem);
+            imagem.Dispose();
             // Only a company change uses the fade. Typing replaces the image at once, so the
             // preview keeps up.
             if (isEmpresa)
@@ -606,7 +610,10 @@ namespace AssinaturaDeEmailNET4
             // Diminui a fonte até caber no espaço
             while (medida.Width > larguraMaxima && fonteAtual.Size > 1)
             {
+                System.Drawing.Font fonteAnterior = fonteAtual;
                 fonteAtual = new System.Drawing.Font(fonteAtual.FontFamily, fonteAtual.Size - 0.1f, fonteAtual.Style);
+                if (fonteAnterior != fonteBase)
+                    fonteAnterior.Dispose();
                 medida = g.MeasureString(texto, fonteAtual);
             }
 
@@ -704,7 +711,9 @@ namespace AssinaturaDeEmailNET4
         {
             // This refreshes the main preview and builds a separate image for the enlarged panel.
             AtualizarRascunho(false);
-            imgPainelVisualizar.Source = GerarSourceDeBitmap(GerarImagem());
+            System.Drawing.Bitmap imagem = GerarImagem();
+            imgPainelVisualizar.Source = GerarSourceDeBitmap(imagem);
+            imagem.Dispose();
 
             fundoVisualizar.Visibility = Visibility.Visible;
 
@@ -828,6 +837,7 @@ namespace AssinaturaDeEmailNET4
             imgAssinatura.Source = bitmap;
 
             bitmapRascunho.Save(caminho);
+            bitmapRascunho.Dispose();
             miniaturaAssinatura.Source = bitmap;
 
             // Wrap the file name into two labels of under 14 characters each. If the first word is
@@ -979,13 +989,18 @@ namespace AssinaturaDeEmailNET4
         {
             var textoValor = txtNome.Text;
             // This is a scratch bitmap used only to get a Graphics for measuring text.
-            DG criarG = DG.FromImage(new System.Drawing.Bitmap(600, 200));
+            System.Drawing.Bitmap rascunho = new System.Drawing.Bitmap(600, 200);
+            DG criarG = DG.FromImage(rascunho);
             var refFont = refNomeFont;
 
             lblTamMaxNome.Content = "Tamanho máximo (" + textoValor.Length + "/27)";
             // Shrink the name font until the text is at most 110 pixels wide. For example, a name
             // measuring 130 pixels at 6.6 is retried at 6.5, 6.4 and so on.
+            if (nomeFont != refNomeFont)
+                nomeFont.Dispose();
             nomeFont = AjustarFonteParaBitmap(criarG, textoValor, 110, refFont);
+            criarG.Dispose();
+            rascunho.Dispose();
 
             // Names are capped at 27 characters. Setting Text here raises this handler again. The
             // second pass finds exactly 27 characters, and the substring leaves the text
