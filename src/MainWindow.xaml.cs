@@ -60,7 +60,7 @@ namespace AssinaturaDeEmailNET4
         {
             InitializeComponent();
 
-            btnVersao.Content = "v.0.0.44";
+            btnVersao.Content = "v." + Atualizador.VERSAO_ATUAL;
 
             // When an update is found, the window is hidden before the update starts.
             if(Atualizador.isUpdate(Atualizador.getVersao()))

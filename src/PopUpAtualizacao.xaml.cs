@@ -13,7 +13,7 @@ namespace AssinaturaDeEmailNET4
             InitializeComponent();
             // The label text from the XAML is kept as a prefix, so the version is appended after
             // it; this must run after InitializeComponent creates the labels.
-            lblVersaoAtualPopUp.Content = lblVersaoAtualPopUp.Content.ToString()+ "0.0.44";
+            lblVersaoAtualPopUp.Content = lblVersaoAtualPopUp.Content.ToString()+ Atualizador.VERSAO_ATUAL;
             lblAtualizandoParaPopUp.Content = lblAtualizandoParaPopUp.Content.ToString() + Atualizador.getVersao();
         }
     }
