@@ -364,30 +364,30 @@ namespace AssinaturaDeEmailNET4
             // Each flag stays true when its field has text, and its icon is drawn only then. An
             // empty field moves the block down 10 pixels and sets its gap to 0, so the next line
             // takes its place.
-            bool contato_isEmpty = true, celular_isEmpty = true, email_isEmpty = true, endereco_isEmpty = true;
+            bool contato_preenchido = true, celular_preenchido = true, email_preenchido = true, endereco_preenchido = true;
             if(string.IsNullOrEmpty(espelho?.contato))
             {
                 altura_base += 10;
                 espaco_contato = 0;
-                contato_isEmpty = false;
+                contato_preenchido = false;
             }
             if(string.IsNullOrEmpty(espelho?.celular))
             {
                 altura_base += 10;
                 espaco_celular = 0;
-                celular_isEmpty = false;
+                celular_preenchido = false;
             }
             if(string.IsNullOrEmpty(espelho?.email))
             {
                 altura_base += 10;
                 espaco_email = 0;
-                email_isEmpty = false;
+                email_preenchido = false;
             }
             if(string.IsNullOrEmpty(espelho?.endereco))
             {
                 altura_base += 10;
                 espaco_endereco = 0;
-                endereco_isEmpty = false;
+                endereco_preenchido = false;
             }
 
             // The " | " divider appears only when both job title and department have text.
@@ -442,25 +442,25 @@ namespace AssinaturaDeEmailNET4
 
             // All icons are drawn at 13x13 at x = name x + 5, left of the text, which starts at
             // x=267.
-            if (contato_isEmpty)
+            if (contato_preenchido)
             {
                 System.Drawing.Image imgIconContato = System.Drawing.Image.FromStream(GerarStream(espelho.iconContato, true));
                 g.DrawImage(imgIconContato, new System.Drawing.Rectangle(pos_icon_contato.X, pos_icon_contato.Y, 13, 13));
                 imgIconContato.Dispose();
             }
-            if (celular_isEmpty)
+            if (celular_preenchido)
             {
                 System.Drawing.Image imgIconCelular = System.Drawing.Image.FromStream(GerarStream(espelho.iconCelular, true));
                 g.DrawImage(imgIconCelular, new System.Drawing.Rectangle(pos_icon_celular.X, pos_icon_celular.Y, 13, 13));
                 imgIconCelular.Dispose();
             }
-            if (email_isEmpty)
+            if (email_preenchido)
             {
                 System.Drawing.Image imgIconEmail = System.Drawing.Image.FromStream(GerarStream(espelho.iconEmail, true));
                 g.DrawImage(imgIconEmail, new System.Drawing.Rectangle(pos_icon_email.X, pos_icon_email.Y, 13, 13));
                 imgIconEmail.Dispose();
             }
-            if (endereco_isEmpty)
+            if (endereco_preenchido)
             {
                 System.Drawing.Image imgIconEndereco = System.Drawing.Image.FromStream(GerarStream(espelho.iconEndereco, true));
                 g.DrawImage(imgIconEndereco, new System.Drawing.Rectangle(pos_icon_endereco.X, pos_icon_endereco.Y, 13, 13));
