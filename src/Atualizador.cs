@@ -60,10 +60,10 @@ namespace AssinaturaDeEmailNET4
                         // 🔹 Cria script .bat para substituir o exe
                         string exeAtual = Process.GetCurrentProcess().MainModule.FileName;
                         string exeAtualName = Path.GetFileName(exeAtual);
-                        string destinoFinal = exeAtual.Replace(Path.GetFileName(exeAtual), "Assinatura de Email IXRENIX.exe");
+                        string destinoFinal = exeAtual.Replace(exeAtualName, "Assinatura de Email IXRENIX.exe");
 
                         string script;
-                        if (!string.IsNullOrEmpty(exeAtual) && Path.GetFileName(exeAtual) == "Assinatura de Email IXRENIX.exe")
+                        if (!string.IsNullOrEmpty(exeAtual) && exeAtualName == "Assinatura de Email IXRENIX.exe")
                         {
                             script =
                             "@echo off\r\n" +

@@ -676,13 +676,9 @@ namespace AssinaturaDeEmailNET4
 
         private void txtEmail_LostFocus(object sender, RoutedEventArgs e)
         {
-            var txt = (sender as TextBox);
+            txtEmail.Text = txtEmail.Text.ToLower();
 
-            var textoValor = txtEmail.Text;
-            textoValor = textoValor.ToLower();
-            txtEmail.Text = textoValor;
-
-            txt.CaretIndex = txt.Text.Length;
+            txtEmail.CaretIndex = txtEmail.Text.Length;
             AtualizarRascunho(false);
         }
 
@@ -816,7 +812,6 @@ namespace AssinaturaDeEmailNET4
         {
             string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
-            string timestamp = DateTime.Now.ToString("HHmmss_ddMMyyyy");
             string nome = RemoverCaracteresInvalidos(txtNome.Text);
             string nomeArquivo = nome + ".png";
             string caminho = System.IO.Path.Combine(desktopPath, nomeArquivo);
@@ -991,14 +986,13 @@ namespace AssinaturaDeEmailNET4
             // This is a scratch bitmap used only to get a Graphics for measuring text.
             System.Drawing.Bitmap rascunho = new System.Drawing.Bitmap(600, 200);
             DG criarG = DG.FromImage(rascunho);
-            var refFont = refNomeFont;
 
             lblTamMaxNome.Content = "Tamanho máximo (" + textoValor.Length + "/27)";
             // Shrink the name font until the text is at most 110 pixels wide. For example, a name
             // measuring 130 pixels at 6.6 is retried at 6.5, 6.4 and so on.
             if (nomeFont != refNomeFont)
                 nomeFont.Dispose();
-            nomeFont = AjustarFonteParaBitmap(criarG, textoValor, 110, refFont);
+            nomeFont = AjustarFonteParaBitmap(criarG, textoValor, 110, refNomeFont);
             criarG.Dispose();
             rascunho.Dispose();
 
