@@ -478,13 +478,13 @@ namespace AssinaturaDeEmailNET4
             ColorAnimation trocarFundo = new ColorAnimation()
             {
                 To = paraCor,
-                Duration = TimeSpan.FromSeconds(0.3)
+                Duration = TimeSpan.FromMilliseconds(tempo_anim)
             };
 
             ColorAnimation trocarFundoBorder = new ColorAnimation()
             {
                 To = paraCorBorderFundoVisualizacao,
-                Duration = TimeSpan.FromSeconds(0.3)
+                Duration = TimeSpan.FromMilliseconds(tempo_anim)
             };
 
             // Garante que o background seja editável
